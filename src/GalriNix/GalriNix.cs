@@ -356,6 +356,12 @@ namespace GalriNix {
             }
         }
 
+        // the lookup stands alone: where System.Web lacks WebPartManager, the caller's catch sees it
+        private Boolean IsWebPartPage() {
+            WebPartManager manager = WebPartManager.GetCurrentWebPartManager(this.Page);
+            return (manager != null);
+        }
+
         protected override void OnPreRender(EventArgs e) {
 
             if (isDisabled)  return;
@@ -365,8 +371,7 @@ namespace GalriNix {
             if (this.InstallDate == DateTime.MinValue && !isTile) {
                 Boolean isWebPartPage = false;
                 try {
-                    WebPartManager manager = WebPartManager.GetCurrentWebPartManager(this.Page);
-                    isWebPartPage = (manager != null);
+                    isWebPartPage = IsWebPartPage();
                 } catch(Exception exc) {
                     error += "Web Part Manager:" + exc.Message;
                 }
