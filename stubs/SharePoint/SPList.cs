@@ -25,9 +25,13 @@ namespace Microsoft.SharePoint {
 
         public SPList this[string strListName] {
             get {
-                return web.Content.Lists.Find(l => l.Title == strListName)
+                return TryGetList(strListName)
                     ?? throw new ArgumentException("List '" + strListName + "' does not exist at site with URL '" + web.Url + "'.");
             }
+        }
+
+        public SPList TryGetList(string listTitle) {
+            return web.Content.Lists.Find(l => l.Title == listTitle);
         }
 
         public Guid Add(string title, string description, SPListTemplateType templateType) {

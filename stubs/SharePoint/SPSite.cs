@@ -27,11 +27,12 @@ namespace Microsoft.SharePoint.Administration {
     public class SPSiteCollection {
         readonly List<SPSite.Content> sites = new List<SPSite.Content>();
 
+        // the new site collection, opened as its owner
         public SPSite Add(string siteUrl, string ownerLogin, string ownerEmail) {
             sites.Add(new SPSite.Content(siteUrl.TrimEnd('/')));
-            SPSite site = new SPSite(siteUrl);
-            site.RootWeb.EnsureUser(ownerLogin).IsSiteAdmin = true;
-            return site;
+            SPUser owner = new SPSite(siteUrl).RootWeb.EnsureUser(ownerLogin);
+            owner.IsSiteAdmin = true;
+            return new SPSite(siteUrl, owner.UserToken);
         }
 
         // the site collection that holds the URL: the longest site URL that it starts with
