@@ -8,6 +8,7 @@ using System.IO;
 using System.Reflection;
 using System.Security.Principal;
 using System.Web;
+using System.Web.Configuration;
 using System.Web.UI;
 using System.Web.UI.HtmlControls;
 using System.Web.UI.WebControls;
@@ -44,6 +45,8 @@ namespace Microsoft.SharePoint.WebPartPages {
             domain.SetData(".hostingInstallDir", Path.GetDirectoryName(typeof(object).Assembly.Location));
             domain.SetData(".appDomain", "*");
             domain.SetData(".appId", "GalriNix");
+            // SharePoint's web.config turns request validation off for its pages: query strings may carry HTML
+            ((HttpRuntimeSection)WebConfigurationManager.GetSection("system.web/httpRuntime")).RequestValidationMode = new Version(2, 0);
         }
 
         readonly WebPart part;
