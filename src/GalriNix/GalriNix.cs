@@ -715,6 +715,7 @@ namespace GalriNix {
                                         if (userLoginname.ToLower() == ld.ToLower()) { 
                                             if (trace) dmp += " ..<b>user passed</b>";
                                             isAudience = true;
+                                            break; // a later group must not take the user out
                                         }
                                     }
                                 }
@@ -806,7 +807,7 @@ namespace GalriNix {
                                     string fn = field.Title;
                                     string fin = field.InternalName;
                                     if (useInternalFieldNames) fn = fin;
-                                    if (tmp.Contains("{" + fn + "}")) {
+                                    if (tmp.Contains("{" + fn)) {
 
                                         try {
                                             if (trace) dmp += "<br>-" + fn;
