@@ -24,6 +24,7 @@ namespace GalriNix.Tests {
         }
 
         public SPWeb Web { get { return Site.RootWeb; } }
+        public SPUser Owner { get { return Web.EnsureUser("i:0#.w|test\\owner"); } }
         public SPList Alerts { get { return Web.Lists["JalsaZa"]; } }
 
         // a page view of the site's home page with a part that SharePoint made and its tool pane set, as the user
