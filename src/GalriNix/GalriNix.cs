@@ -235,7 +235,7 @@ namespace GalriNix {
 
 
             aeTrace = HttpContext.Current.Request.QueryString["AEtrace"];
-            trace = !string.IsNullOrEmpty(aeTrace);
+            trace = !string.IsNullOrEmpty(aeTrace) && SPContext.Current.Site.RootWeb.UserIsWebAdmin;
             isSPFx = !string.IsNullOrEmpty(this.Page.Request.QueryString["ifr"]);
             isTile = HttpContext.Current.Request.QueryString["wp"] != null;
             SPVersion = SPFarm.Local.BuildVersion.Major;
@@ -244,7 +244,7 @@ namespace GalriNix {
 
             String Wpclass = "";
             String opts = _Options;
-            if (HttpContext.Current.Request.QueryString["options"] != null) opts = HttpContext.Current.Request.QueryString["options"];
+            if (HttpContext.Current.Request.QueryString["options"] != null) opts = HttpUtility.HtmlEncode(HttpContext.Current.Request.QueryString["options"]);
             String[] optList = opts.Split('|');
 
             foreach (String oo in optList) {
@@ -333,7 +333,7 @@ namespace GalriNix {
                         break;
 
                     case "trace":
-                        trace = val == "1" ? true : false;
+                        trace = val == "1" && SPContext.Current.Site.RootWeb.UserIsWebAdmin;
                         break;
 
                 }
@@ -485,7 +485,7 @@ namespace GalriNix {
             // overrides for non-SPFx pages
 
             string bg = _BGColor;
-            if (HttpContext.Current.Request.QueryString["bgcolor"] != null) bg = HttpContext.Current.Request.QueryString["bgcolor"];
+            if (HttpContext.Current.Request.QueryString["bgcolor"] != null) bg = HttpUtility.HtmlEncode(HttpContext.Current.Request.QueryString["bgcolor"]);
             if (!string.IsNullOrEmpty(bg)) {
                 bgc = "background-color:" + bg;
                 // in case of a white background, set font back to gray
@@ -494,7 +494,7 @@ namespace GalriNix {
             if (!string.IsNullOrEmpty(_FontStyle)) {
                 string[] styList = _FontStyle.Split(';');
                 for (int s = 0; s < styList.Length; s++) {
-                    if (styList[s].Trim().StartsWith("height:")) tickerHeight = styList[s].Substring(7).Replace("px", "");
+                    if (styList[s].Trim().StartsWith("height:")) tickerHeight = styList[s].Trim().Substring(7).Replace("px", "");
                 }
                 sty = "; font:" + _FontStyle;
             }
@@ -511,11 +511,11 @@ namespace GalriNix {
             if (_LinkTarget) lt = " target=_blank";
 
             tickerTitle = _TickerTitle;
-            if (HttpContext.Current.Request.QueryString["title"] != null) tickerTitle = HttpContext.Current.Request.QueryString["title"];
+            if (HttpContext.Current.Request.QueryString["title"] != null) tickerTitle = HttpUtility.HtmlEncode(HttpContext.Current.Request.QueryString["title"]);
 
             string tickerDelim = ConfigurationSettings.AppSettings["AERS_TickerDelimiter"];
             if (String.IsNullOrEmpty(tickerDelim)) tickerDelim = _TickerDelimiter;
-            if (HttpContext.Current.Request.QueryString["tickerdelimiter"] != null) tickerDelim = HttpContext.Current.Request.QueryString["tickerdelimiter"];
+            if (HttpContext.Current.Request.QueryString["tickerdelimiter"] != null) tickerDelim = HttpUtility.HtmlEncode(HttpContext.Current.Request.QueryString["tickerdelimiter"]);
 
             int numItems = 0;
             try {
@@ -631,7 +631,7 @@ namespace GalriNix {
                     if (HttpContext.Current.Request.QueryString["icons"] == "1")
                         itemIcons = true;
                     string viewStyle = _Template;
-                    if (HttpContext.Current.Request.QueryString["template"] != null) viewStyle = HttpContext.Current.Request.QueryString["template"];
+                    if (HttpContext.Current.Request.QueryString["template"] != null) viewStyle = HttpUtility.HtmlEncode(HttpContext.Current.Request.QueryString["template"]);
                     if (!string.IsNullOrEmpty(viewStyle) && wpLayout == Layouts.Custom) {
                         int si = viewStyle.IndexOf("{icon:");
                         if (si >= 0) {
@@ -672,7 +672,7 @@ namespace GalriNix {
 
                         if (hasPageColumn && item["Page"] != null) {
                             string thisPage = item["Page"].ToString();
-                            if (trace) dmp += "<li>Page URL=" + thisPage + "|" + this.Page.Request.Url.ToString();
+                            if (trace) dmp += "<li>Page URL=" + thisPage + "|" + HttpUtility.HtmlEncode(this.Page.Request.Url.ToString());
                             if (!thisPage.Replace("%20", " ").StartsWith(this.Page.Request.Url.ToString()))
                                 continue; // don't display
                         }
@@ -1126,7 +1126,7 @@ namespace GalriNix {
                     ticktexSource += "var alertscrollAmount2?? = " + _ScrollAmount + ";\n";
                 }
                 ticktexSource += "var alertscrollDelay?? = " + (sd * 7) + ";\n";
-                ticktexSource += "var alerttickHeight?? = " + tickerHeight + ";\n";
+                ticktexSource += "var alerttickHeight?? = " + HttpUtility.JavaScriptStringEncode(tickerHeight, true) + ";\n";
                 ticktexSource += "var alerttexWidth??, alertmarquee??, alerttickWidth??;\n";
                 ticktexSource += "var alerttickcps?? = alertscrollAmount??;\n";
                 ticktexSource += alertTicker;
@@ -1170,7 +1170,7 @@ namespace GalriNix {
 
             // set parent iframe height in case of SPFx
             if (HttpContext.Current.Request.QueryString["ifr"] != null) {
-                string p = HttpContext.Current.Request.QueryString["ifr"];
+                string p = HttpUtility.JavaScriptStringEncode(HttpContext.Current.Request.QueryString["ifr"]);
                 lit += "<script type=\"text/javascript\">\n";
                 lit += "window.onload=function() {window.parent.document.getElementById('AEIF_" + p + "').height=document.getElementById('" + this.ClientID + "').scrollHeight};\n";
                 if (isHidden) {

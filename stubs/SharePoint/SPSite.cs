@@ -124,6 +124,9 @@ namespace Microsoft.SharePoint {
             }
         }
 
+        // whether the current user may manage the web: here, a site collection administrator
+        public bool UserIsWebAdmin { get { return CurrentUser != null && CurrentUser.IsSiteAdmin; } }
+
         public SPUser EnsureUser(string logonName) {
             SPUser user = site.content.Users.Find(u => u.LoginName == logonName);
             if (user == null) {

@@ -55,15 +55,15 @@ namespace GalriNix.Tests {
             site.Alert("Second");
 
             string html = site.View("?layout=Ticker&tickerdelimiter=***&title=News&speed=2&bgcolor=navy",
-                                    new JalsaZa { FontStyle = "height:30px;12px Arial", ScrollAmount = 4, Options = "trailer= END|tickeroffset=5" });
+                                    new JalsaZa { FontStyle = "12px Arial; height:30px", ScrollAmount = 4, Options = "trailer= END|tickeroffset=5" });
 
             Assert.Contains("var alertticktexAeAlert = \"News &nbsp;***&nbsp;<span style='color:white' class=AEALtitle title=''>First</span>&nbsp;&nbsp;&nbsp;***&nbsp;", html);
             Assert.Contains(">Second</span>&nbsp;&nbsp; END\";", html);
             Assert.Contains("var alerttickbgcAeAlert = 'background-color:navy';", html);
-            Assert.Contains("var alerttickstyAeAlert = '; font:height:30px;12px Arial';", html);
+            Assert.Contains("var alerttickstyAeAlert = '; font:12px Arial; height:30px';", html);
             Assert.Contains("var alertscrollAmount2AeAlert = 4;", html);
             Assert.Contains("var alertscrollDelayAeAlert = 14;", html);
-            Assert.Contains("var alerttickHeightAeAlert = 30;", html);
+            Assert.Contains("var alerttickHeightAeAlert = \"30\";", html);
             Assert.Contains("alertmarqueeAeAlert.style.left = (parseInt(alerttickWidthAeAlert)-5)+'px';", html);
             Assert.Contains("alertStartTickerAeAlert();", html.Substring(html.IndexOf("</script>")));
             Assert.DoesNotContain("AEALtooltip style", html);
@@ -82,13 +82,13 @@ namespace GalriNix.Tests {
             alert.Update();
             string template = "<p style='{bgc}'>{icon:30}{Title}: {Summary} see {Link:the status page} for {Audience}, {Dept} ({Dept_ID})</p>";
 
-            string html = site.View("?layout=Custom&template=" + HttpUtility.UrlEncode(template));
-            string internalNames = site.View("?layout=Custom&options=internalfieldnames=1&template=" + HttpUtility.UrlEncode("[{Details}|{Summary}]"));
+            string html = site.View("?layout=Custom", new JalsaZa { Template = template });
+            string internalNames = site.View("?layout=Custom&options=internalfieldnames=1&template=" + HttpUtility.UrlEncode("<b>[{Details}|{Summary}]</b>"));
 
             Assert.Contains("<p style='background:#07d;color:#fff'><i style='vertical-align:sub;font-size:30px' class='ms-Icon ms-Icon--Info'></i>&nbsp;&nbsp;"
                 + "<a class=AEALlink style='color:inherit' href='https://status.test/mail' target=_blank>Mail outage</a>: Down<br>since 9:00"
                 + " see <a href='https://status.test/mail' target=_blank>the status page</a> for Site Owner, IT (4)</p>", html);
-            Assert.Contains("[Down<br>since 9:00|{Summary}]", internalNames);
+            Assert.Contains("&lt;b&gt;[Down<br>since 9:00|{Summary}]&lt;/b&gt;", internalNames);
         }
 
         [Fact]
@@ -202,7 +202,8 @@ namespace GalriNix.Tests {
             string options = "css=.my{}|header=<h3>Head</h3>|footer=<i>Foot</i>|wpclass=MyClass|titlestyle=font-weight:bold"
                 + "|linkcolumn=Url2|detailscolumn=Notes|detailview=/dv.aspx|iconsize=25|officefabric=0|trace=1";
 
-            string html = site.View("?icons=1&options=" + HttpUtility.UrlEncode(options), new JalsaZa { PageReload = 2 });
+            string html = site.View("?icons=1", new JalsaZa { PageReload = 2, Options = options });
+            string visitors = site.View("?AEtrace=1&options=" + HttpUtility.UrlEncode("header=<h3>Head</h3>"), null, site.Web.EnsureUser("i:0#.w|test\\reader"));
             string disabled = site.View("?AEdisabled=1");
             string titled = site.View("", new JalsaZa { Title = "Alerts/disabled" });
 
@@ -219,6 +220,8 @@ namespace GalriNix.Tests {
             Assert.Contains("setTimeout(\"AERSpageReloadAeAlert();\",120000);", html);
             Assert.Contains("SP.SOD.executeFunc('sp.ui.dialog.js'", html);
             Assert.Contains("<ul style='font:8pt Consolas;color:black;background-color:#ffffcc;padding-left:1.5em;clear:both'><li>SP Version=16|Build=5378", html);
+            Assert.Contains("&lt;h3&gt;Head&lt;/h3&gt;<div class=AEALtooltip", visitors);
+            Assert.DoesNotContain("<li>SP Version", visitors);
             Assert.Contains("class=\"\"></div>", disabled);
             Assert.Contains("class=\"\"><h2 class=\"ms-webpart-titleText\">Alerts/disabled</h2></div>", titled);
         }

@@ -45,11 +45,11 @@ namespace GalriNix.Tests {
             site.Alert("First");
 
             string side = site.View("?layout=Ticker&title=" + Uri.EscapeDataString("!News/css=color:red/tooltip=Latest"));
-            string inline = site.View("?layout=Ticker&title=" + Uri.EscapeDataString("News/tooltip=Latest"));
+            string inline = site.View("?layout=Ticker&title=" + Uri.EscapeDataString("News/tooltip=Today's"));
 
             Assert.Contains("<table cellspacing=0 cellpadding=0 width=100%><tr><td nowrap width=1% style='padding:3px;color:red/tooltip=Latest' title=''>News</td><td width=99%><div id='aealerttickerAeAlert'>", side);
             Assert.Contains("var alertticktexAeAlert = \"&nbsp;+++&nbsp;", side);
-            Assert.Contains("var alertticktexAeAlert = \"<span style='cursor:pointer' title='Latest'>News</span> &nbsp;+++&nbsp;", inline);
+            Assert.Contains("var alertticktexAeAlert = \"<span style='cursor:pointer' title='Today&#39;s'>News</span> &nbsp;+++&nbsp;", inline);
             Assert.DoesNotContain("<td nowrap", inline);
         }
 
