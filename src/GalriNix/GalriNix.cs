@@ -222,9 +222,7 @@ namespace GalriNix {
            MyEditor ed = new MyEditor();
            ed.ID = this.ID + "_editorPart";
            editors.Add(ed);
-           EditorPartCollection col = new EditorPartCollection(editors);
-
-           return col;
+           return new EditorPartCollection(editors);
 
        }
 
@@ -247,8 +245,8 @@ namespace GalriNix {
             if (HttpContext.Current.Request.QueryString["options"] != null) opts = HttpUtility.HtmlEncode(HttpContext.Current.Request.QueryString["options"]);
             String[] optList = opts.Split('|');
 
-            foreach (String oo in optList) {
-                string opt = oo; string val = "";
+            foreach (String entry in optList) {
+                string opt = entry; string val = "";
                 int i = opt.IndexOf("=");
                 if (i > 0) {
                     val = opt.Substring(i + 1);
@@ -273,7 +271,7 @@ namespace GalriNix {
                         break;
 
                     case "titlelink":
-                        titleLinkEnabled = val == "1" ? true : false;
+                        titleLinkEnabled = val == "1";
                         break;
 
                     case "linkcolumn":
@@ -293,7 +291,7 @@ namespace GalriNix {
                         break;
 
                     case "popup":
-                        openInPopup = val == "1" ? true : false;
+                        openInPopup = val == "1";
                         break;
 
                     case "trailer":
@@ -305,7 +303,7 @@ namespace GalriNix {
                         break;
 
                     case "internalfieldnames":
-                        useInternalFieldNames = val == "1" ? true : false;
+                        useInternalFieldNames = val == "1";
                         break;
 
                     case "wpclass":
@@ -321,7 +319,7 @@ namespace GalriNix {
                         break;
 
                     case "officefabric":
-                        officeFabricIcons = val == "1" ? true : false;
+                        officeFabricIcons = val == "1";
                         break;
 
                     case "iconsize":
@@ -505,7 +503,7 @@ namespace GalriNix {
             }
             dmp += trace ? "<li>Layout=" + wpLayout : "";
 
-            ticker = wpLayout == Layouts.Ticker ? true : false;
+            ticker = wpLayout == Layouts.Ticker;
 
             string lt = "";
             if (_LinkTarget) lt = " target=_blank";
@@ -763,8 +761,8 @@ namespace GalriNix {
 
                         // adjust foreground color based on background of a known category
                         if (!string.IsNullOrEmpty(icon)) {
-                            Color bgc = System.Drawing.ColorTranslator.FromHtml(bgcol);
-                            double lum = Math.Sqrt(.241 * bgc.R * bgc.R + .691 * bgc.G * bgc.G + .068 * bgc.B * bgc.B);
+                            Color catColor = System.Drawing.ColorTranslator.FromHtml(bgcol);
+                            double lum = Math.Sqrt(.241 * catColor.R * catColor.R + .691 * catColor.G * catColor.G + .068 * catColor.B * catColor.B);
                             if ((int)lum > 130)
                                 fgcol = "#000";
                             else
@@ -805,8 +803,7 @@ namespace GalriNix {
 
                                     // skip fields which don't have the token (slightyl less elegant but faster)
                                     string fn = field.Title;
-                                    string fin = field.InternalName;
-                                    if (useInternalFieldNames) fn = fin;
+                                    if (useInternalFieldNames) fn = field.InternalName;
                                     if (tmp.Contains("{" + fn)) {
 
                                         try {
