@@ -1,4 +1,4 @@
-// Job J8: the dismiss script on a page with the client object model stand-in.
+// The dismiss script on a page with the client object model stand-in.
 const test = require('node:test');
 const assert = require('node:assert');
 const fs = require('fs');

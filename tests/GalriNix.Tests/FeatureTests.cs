@@ -7,11 +7,11 @@ using Xunit;
 
 namespace GalriNix.Tests {
 
-    // one test a job of JOBS.md, each a page view of a real JalsaZa on the stand-in host
-    public class JobTests {
+    // one test a feature of the part, each a page view of a real JalsaZa on the stand-in host
+    public class FeatureTests {
 
         [Fact]
-        public void J1_ActiveAlertsInCategoryColours() {
+        public void ActiveAlertsInCategoryColours() {
             TestSite site = new TestSite();
             site.Alert("Urgent one", "Urgent");
             site.Alert("Info one", "Info");
@@ -26,7 +26,7 @@ namespace GalriNix.Tests {
         }
 
         [Fact]
-        public void J2_ColorcodedLayout() {
+        public void ColorcodedLayout() {
             TestSite site = new TestSite();
             site.Alert("Patch night", "Warning");
 
@@ -36,7 +36,7 @@ namespace GalriNix.Tests {
         }
 
         [Fact]
-        public void J3_CardLayout() {
+        public void CardLayout() {
             TestSite site = new TestSite();
             SPListItem alert = site.Alert("Mail outage", "Urgent");
             alert["Details"] = "Mail is down.";
@@ -49,7 +49,7 @@ namespace GalriNix.Tests {
         }
 
         [Fact]
-        public void J4_TickerLayout() {
+        public void TickerLayout() {
             TestSite site = new TestSite();
             site.Alert("First");
             site.Alert("Second");
@@ -70,7 +70,7 @@ namespace GalriNix.Tests {
         }
 
         [Fact]
-        public void J5_CustomTemplate() {
+        public void CustomTemplate() {
             TestSite site = new TestSite();
             site.Alerts.Fields.Add("Dept", SPFieldType.Text, false);
             site.Alerts.Fields["Details"].Title = "Summary";
@@ -92,7 +92,7 @@ namespace GalriNix.Tests {
         }
 
         [Fact]
-        public void J6_ListCreatedOnFirstUse() {
+        public void ListCreatedOnFirstUse() {
             TestSite site = new TestSite();
 
             Assert.Contains("<br>creating list JalsaZa", site.FirstView);
@@ -108,7 +108,7 @@ namespace GalriNix.Tests {
         }
 
         [Fact]
-        public void J7_TargetingByPageAudienceAndDismissal() {
+        public void TargetingByPageAudienceAndDismissal() {
             TestSite site = new TestSite();
             site.Alerts.Fields.Add("Page", SPFieldType.Text, false);
             site.Alerts.Fields.Add("UserID", SPFieldType.Text, false);
@@ -135,7 +135,7 @@ namespace GalriNix.Tests {
         }
 
         [Fact]
-        public void J9_EmptyList() {
+        public void EmptyList() {
             TestSite site = new TestSite();
 
             string empty = site.View("?options=empty=Nothing%20today", new JalsaZa { Title = "Alerts" });
@@ -149,7 +149,7 @@ namespace GalriNix.Tests {
         }
 
         [Fact]
-        public void J10_AddNewAlertForListAuthors() {
+        public void AddNewAlertForListAuthors() {
             TestSite site = new TestSite();
             site.Alert("Some alert");
 
@@ -162,7 +162,7 @@ namespace GalriNix.Tests {
         }
 
         [Fact]
-        public void J11_EvaluationFromInstallDate() {
+        public void EvaluationFromInstallDate() {
             TestSite site = new TestSite();
             site.Alert("Some alert");
             JalsaZa first = new JalsaZa();
@@ -176,7 +176,7 @@ namespace GalriNix.Tests {
         }
 
         [Fact]
-        public void J12_ToolPane() {
+        public void ToolPane() {
             TestSite site = new TestSite();
             JalsaZa part = new JalsaZa { ID = "WebPart7" };
             site.View("?ToolPaneView=2", part);
@@ -191,7 +191,7 @@ namespace GalriNix.Tests {
         }
 
         [Fact]
-        public void J13_OptionsAndPageExtras() {
+        public void OptionsAndPageExtras() {
             TestSite site = new TestSite();
             site.Alerts.Fields.Add("Url2", SPFieldType.Text, false);
             site.Alerts.Fields.Add("Notes", SPFieldType.Text, false);
@@ -227,7 +227,7 @@ namespace GalriNix.Tests {
         }
 
         [Fact]
-        public void J14_SPFxAndTileEmbedding() {
+        public void SPFxAndTileEmbedding() {
             TestSite site = new TestSite();
             SPListItem alert = site.Alert("Mail outage");
             alert["Details"] = "It's down";
@@ -244,7 +244,7 @@ namespace GalriNix.Tests {
         }
 
         [Fact]
-        public void J15_AlertsFromAnotherSite() {
+        public void AlertsFromAnotherSite() {
             TestSite site = new TestSite(), other = new TestSite();
             site.Alert("Local alert");
             other.Alert("Alert of the other site");
